@@ -81,10 +81,10 @@ namespace SerialReader
                 _serialPort = new SerialPort();
                 _serialPort.PortName = _portName;
                 _serialPort.BaudRate = _baudRate;
-                _serialPort.Parity = _parity;
+                _serialPort.Parity = (System.IO.Ports.Parity)_parity;
                 _serialPort.DataBits = _dataBits;
-                _serialPort.StopBits = _stopBits;
-                _serialPort.Handshake = _handshake;
+                _serialPort.StopBits = (System.IO.Ports.StopBits)_stopBits;
+                _serialPort.Handshake = (System.IO.Ports.Handshake)_handshake;
                 _serialPort.ReadTimeout = 500;
                 _serialPort.WriteTimeout = 500;
                 _serialPort.DtrEnable = true;
