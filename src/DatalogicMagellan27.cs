@@ -36,6 +36,7 @@ namespace SerialReader
         public QueueManager<CommandToSend> _queue;
 
         private bool _continue;
+        private bool _polling;
         private SerialPort _serialPort;
 
         /// <summary>
@@ -78,6 +79,7 @@ namespace SerialReader
         {
             try
             {
+                _serialPort?.Dispose();
                 _serialPort = new SerialPort();
                 _serialPort.PortName = _portName;
                 _serialPort.BaudRate = _baudRate;
@@ -199,6 +201,7 @@ namespace SerialReader
                 else
                 {
                     _queue?.Clear();
+                    _polling = false;
                     OnError?.Invoke(this, ex);
                 }
             }
@@ -206,7 +209,12 @@ namespace SerialReader
 
         private void read()
         {
-            _queue.Enqueue(CommandToSend.Read);
+            // A reopen keeps the poll that is already queued.
+            if (!_polling)
+            {
+                _queue.Enqueue(CommandToSend.Read);
+            }
+            _polling = true;
         }
     }
 }

@@ -1,7 +1,6 @@
 using StandardHelper.Enum;
 using System;
 using System.Collections.Concurrent;
-using System.IO;
 using System.Threading;
 using Xunit;
 
@@ -63,11 +62,12 @@ namespace SerialReader.Tests
             using var end = new ScannerEnd();
             var scanner = this.scanner(end.Port);
             Assert.True(scanner.Open());
+            Assert.True(scanner.Open());
             Assert.True(scanner.Close());
             Assert.True(_errors.TryTake(out _, 5000));
             scanner.SendCommand(CommandToSend.Enabled);
             Assert.False(_errors.TryTake(out _, 300));
-            Assert.ThrowsAny<IOException>(() => end.Line.Read(new byte[1]));
+            Assert.ThrowsAny<AggregateException>(() => end.Read(1));
         }
 
         [Fact]
