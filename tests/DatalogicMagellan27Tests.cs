@@ -1,6 +1,7 @@
 using StandardHelper.Enum;
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Threading;
 using Xunit;
 
@@ -67,7 +68,7 @@ namespace SerialReader.Tests
             Assert.True(_errors.TryTake(out _, 5000));
             scanner.SendCommand(CommandToSend.Enabled);
             Assert.False(_errors.TryTake(out _, 300));
-            Assert.ThrowsAny<AggregateException>(() => end.Read(1));
+            Assert.IsAssignableFrom<IOException>(Assert.ThrowsAny<AggregateException>(() => end.Read(1)).InnerException);
         }
 
         [Fact]
