@@ -150,7 +150,7 @@ namespace SerialReader
                             // with nothing buffered raises an empty string.
                             if (chr == 13)
                             {
-                                Logger.DebugInfo($"Read ean: " + _partialEan);
+                                Logger.DebugInfo("Read ean: " + _partialEan);
                                 OnReadNewLine?.Invoke(this, _partialEan);
                                 _partialEan = "";
                             }
