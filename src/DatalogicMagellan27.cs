@@ -131,9 +131,7 @@ namespace SerialReader
         {
             try
             {
-                var command = e.Data;
-
-                switch (command)
+                switch (e.Data)
                 {
                     case CommandToSend.Read:
                         // Requeue the next poll before reading, so polling continues even when
