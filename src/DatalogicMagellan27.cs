@@ -154,7 +154,7 @@ namespace SerialReader
                             }
                             else
                             {
-                                _partialEan += chr.ToString();
+                                _partialEan += chr;
                             }
                         }
 
